@@ -47,7 +47,7 @@ namespace MELSALIO.Alarms.EnmAlarms {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Could not retrieve new alarms. {0}.
+        ///   Looks up a localized string similar to Could not retrieve alarm sources. {0}.
         /// </summary>
         internal static string CouldNotRetrieveAlarmSources_1 {
             get {
