@@ -66,7 +66,15 @@ namespace MELSALIO.Alarms.EnmAlarms
         {
             while (true)
             {
-                ExecuteCallback();
+                try
+                {
+                    ExecuteCallback();
+                }
+                catch (Exception)
+                {
+                    // A failed cycle, such as an unreachable service, is retried after the interval.
+                }
+
                 // The wait starts after the callback returns, so a 3-second read with a 10-second
                 // interval gives about 13 seconds between starts. CollectionInterval is read on
                 // every pass, so a change applies after the current sleep.

@@ -112,13 +112,20 @@ namespace MELSALIO.Alarms.EnmAlarms.Tests
         }
 
         [Fact]
-        public void SchedulerRejectsNullCallbackAndRepeatsCallback()
+        public void SchedulerRejectsNullCallbackAndRepeatsCallbackAfterFailure()
         {
             var scheduler = new AlarmCollectionScheduler { CollectionInterval = TimeSpan.FromMilliseconds(10) };
             var calls = 0;
 
             Assert.Throws<ArgumentNullException>(() => scheduler.Start(null));
-            scheduler.Start(() => Interlocked.Increment(ref calls));
+            // A callback that throws once, as when the service is briefly unreachable, is retried.
+            scheduler.Start(() =>
+            {
+                if (Interlocked.Increment(ref calls) == 1)
+                {
+                    throw new InvalidOperationException("unreachable");
+                }
+            });
 
             Assert.True(SpinWait.SpinUntil(() => Volatile.Read(ref calls) >= 3, TimeSpan.FromSeconds(10)));
         }
