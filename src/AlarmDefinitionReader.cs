@@ -47,7 +47,7 @@ namespace MELSALIO.Alarms.EnmAlarms
 
             // Categories are always supplied, even when the source query failed and Sources is
             // empty.
-            var alarmSources = new AlarmDefinitionData
+            var definitionData = new AlarmDefinitionData
                 {
                     IsError = sources.Item1,
                     ResponseText = sources.Item2,
@@ -55,7 +55,7 @@ namespace MELSALIO.Alarms.EnmAlarms
                     Categories = GetPmeCategories()
                 };
 
-            return alarmSources;
+            return definitionData;
         }
 
         /// <summary>
@@ -92,9 +92,9 @@ namespace MELSALIO.Alarms.EnmAlarms
 
             try
             {
-                var getAlarmSourcesTask = GetDefinitionData();
+                var sourceData = GetDefinitionData();
 
-                foreach (DataRow row in getAlarmSourcesTask.Rows)
+                foreach (DataRow row in sourceData.Rows)
                 {
                     // The same GetSource formatting is used for alarm events, so the source names
                     // listed here match the Source on events.

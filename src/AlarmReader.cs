@@ -97,9 +97,9 @@ namespace MELSALIO.Alarms.EnmAlarms
             // INI files and the IM utility for calculating a SQL connection string.
             executor.SetStorageConfiguration(new PmeStorageConfiguration());
 
-            var definitionData = executor.GetDataTable(query);
+            var alarmData = executor.GetDataTable(query);
 
-            return definitionData;
+            return alarmData;
         }
 
         /// <summary>

@@ -24,9 +24,9 @@ namespace MELSALIO.Alarms.EnmAlarms
         public int GetCommandTimeout(string storageIdentifier)
         {
             var configurator = new Configurator(); // So I use the methods that look to the INI files
-            int time = configurator.GetTimeoutSeconds(storageIdentifier);
+            int timeout = configurator.GetTimeoutSeconds(storageIdentifier);
 
-            return time;
+            return timeout;
         }
 
         public bool IsConnectionStringDefined(string storageIdentifier)
