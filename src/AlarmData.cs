@@ -73,7 +73,6 @@ namespace MELSALIO.Alarms.EnmAlarms
         /// </summary>
         /// <param name="row">The data row.</param>
         /// <returns>A unique identifier for this event.</returns>
-        [SuppressMessage("Microsoft.Minor-Code-Smell", "S1541:Methods and properties should not be too complex", Justification = "Three levels of nesting is okay for this implementation.")]
         public static int GetId(this DataRow row)
         {
             if (row == null)
@@ -91,7 +90,6 @@ namespace MELSALIO.Alarms.EnmAlarms
         /// </summary>
         /// <param name="row">The row.</param>
         /// <returns>The UTC start date/time of the alarm event or injector.</returns>
-        [SuppressMessage("Microsoft.Minor-Code-Smell", "S1541:Methods and properties should not be too complex", Justification = "Three levels of nesting is okay for this implementation.")]
         public static DateTime GetTime(this DataRow row)
         {
             if (row == null)
